@@ -1,0 +1,9 @@
+namespace Plugin.App.Interfaces
+{
+    using Plugin.App.Wpf.ViewModels;
+
+    public interface IViewService
+    {
+        GuestScreenViewModel ShowGuestScreen();
+    }
+}
