@@ -10,7 +10,7 @@ namespace Plugin.App.Workers
     using Awesome.Worker.Base;
     using Plugin.App.Wpf.ViewModels;
 
-    [PrecreationAttribute]
+    [Precreation]
     public class SecondScreenDisplayWorker : BaseWorker, IWorker
     {
         private readonly RemoteConfigurationService<GuestScreenConfig> _configurationService;
