@@ -344,13 +344,7 @@ namespace Plugin.App.Services
                 return null;
             }
 
-            var customer = _operationService.TryGetClientById(customerId);
-            if (customer == null)
-            {
-                return null;
-            }
-
-            return customer;
+            return _operationService.TryGetClientById(customerId);
         }
 
         private List<OrderItem> GetItemsFromOrder(IOrder order)
