@@ -1,5 +1,6 @@
 namespace Plugin.App.Services
 {
+    using System.Collections.Generic;
     using LazyCache;
     using Serilog;
     using TerminalService.Sdk.Interfaces;
@@ -42,7 +43,7 @@ namespace Plugin.App.Services
             {
                 Enabled = true,
                 QRCodeExpirationTime = 5,
-                Connections = new System.Collections.Generic.List<AppConnection>(),
+                Connections = new List<AppConnection>(),
                 SessionExpirationTimeMinutes = 400
             }
         };
